@@ -1,6 +1,7 @@
 /* Stand-in for Windows' user32, which these machines lack: libuser32.so, loaded by Mono for
-   user32.dll. A window is a file in /tmp/user32 named by its handle and holding its title; a
-   WM_COPYDATA message goes to the datagram socket <handle>.s that the window's owner reads. */
+   user32.dll. A window is a file in /tmp/user32 named by its handle, which is its owner's
+   process id, and holding its title; windows are listed by handle. A WM_COPYDATA message goes
+   to the datagram socket <handle>.s that the window's owner reads. */
 #include <dirent.h>
 #include <stdint.h>
 #include <stdio.h>
@@ -32,14 +33,26 @@ int GetWindowTextLength(intptr_t hwnd)
     return GetWindowText(hwnd, title, sizeof title);
 }
 
+int GetWindowThreadProcessId(intptr_t hwnd, int *processId)
+{
+    *processId = hwnd;
+    return hwnd;
+}
+
+static int byHandle(const struct dirent **a, const struct dirent **b)
+{
+    return atoi((*a)->d_name) - atoi((*b)->d_name);
+}
+
 int EnumWindows(int (*callback)(int, int), intptr_t lParam)
 {
-    DIR *d = opendir(WINDOWS);
-    struct dirent *e;
-    int go = 1;
-    while (d && go && (e = readdir(d)))
-        if (!strchr(e->d_name, '.')) go = callback(atoi(e->d_name), lParam);
-    if (d) closedir(d);
+    struct dirent **e;
+    int n = scandir(WINDOWS, &e, NULL, byHandle), go = 1;
+    for (int i = 0; i < n; i++) {
+        if (go && !strchr(e[i]->d_name, '.')) go = callback(atoi(e[i]->d_name), lParam);
+        free(e[i]);
+    }
+    if (n >= 0) free(e);
     return 1;
 }
 

@@ -2,6 +2,7 @@ using Microsoft.Win32;
 using System;
 using System.Diagnostics;
 using System.IO;
+using System.Linq;
 using System.Threading;
 using Xunit;
 
@@ -36,22 +37,22 @@ public class DialTests
         }
     }
 
-    // Dials with the stand-in client running and returns the trace file's lines.
-    static string[] Dial(string link, object user, object machine, out string received)
+    // Dials with the named stand-in clients running, in that order; returns the trace file's
+    // lines and the first line each client received.
+    static string[] Dial(string link, object user, object machine, out string[] received, params string[] names)
     {
         object oldUser = Set(Registry.CurrentUser, user), oldMachine = Set(Registry.LocalMachine, machine);
         if (Directory.Exists(config)) Directory.Delete(config, true);
-        var client = Process.Start(new ProcessStartInfo(Path.Combine(bin, "myPBX")) { UseShellExecute = false, RedirectStandardOutput = true });
+        var clients = names.Select(name => Process.Start(new ProcessStartInfo(Path.Combine(bin, name)) { UseShellExecute = false, RedirectStandardOutput = true })).ToArray();
         try
         {
-            SpinWait.SpinUntil(() => File.Exists("/tmp/user32/" + client.Id), 5000);
+            SpinWait.SpinUntil(() => clients.All(c => File.Exists("/tmp/user32/" + c.Id)), 5000);
             Assert.Equal(0, Run("pelvovo.myPBXDial.exe", link, out _));
-            var line = client.StandardOutput.ReadLineAsync();
-            received = line.Wait(5000) ? line.Result : null;
+            received = clients.Select(c => c.StandardOutput.ReadLineAsync()).Select(l => l.Wait(2000) ? l.Result : null).ToArray();
         }
         finally
         {
-            Process.Start("kill", client.Id.ToString()).WaitForExit();
+            foreach (var client in clients) Process.Start("kill", client.Id.ToString()).WaitForExit();
             Set(Registry.CurrentUser, oldUser);
             Set(Registry.LocalMachine, oldMachine);
         }
@@ -79,16 +80,25 @@ public class DialTests
     [Fact]
     public void WindowDialerSendsLinkAndTraces()
     {
-        string[] trace = Dial("sip:alice@example.com", 1, null, out string received);
-        Assert.Equal("sip:alice@example.com", received);
+        string[] trace = Dial("sip:alice@example.com", 1, null, out string[] received, "myPBX");
+        Assert.Equal(new[] { "sip:alice@example.com" }, received);
         Assert.Contains(trace, l => l.Contains("Used process for dialed 'sip:alice@example.com'"));
         Assert.Contains(trace, l => l.Contains("Window for dialed 'sip:alice@example.com' found"));
+    }
+
+    // Another program's window with the client's title, listed before the client's own.
+    [Fact]
+    public void WindowDialerSendsOnlyToChosenClientsWindow()
+    {
+        Process.Start("cp", Path.Combine(bin, "myPBX") + " " + Path.Combine(bin, "decoy")).WaitForExit();
+        Dial("tel:3", 0, null, out string[] received, "decoy", "myPBX");
+        Assert.Equal(new[] { null, "tel:3" }, received);
     }
 
     [Fact]
     public void MachineTraceSettingAppliesOnlyWithoutUserValue()
     {
-        Assert.Empty(Dial("tel:1", 0, 1, out _));
-        Assert.NotEmpty(Dial("tel:2", null, 1, out _));
+        Assert.Empty(Dial("tel:1", 0, 1, out _, "myPBX"));
+        Assert.NotEmpty(Dial("tel:2", null, 1, out _, "myPBX"));
     }
 }

@@ -28,6 +28,9 @@ namespace pelvovo.Common
         public static extern int GetWindowText(IntPtr hWnd, StringBuilder text, int maxCount);
 
         [DllImport("user32.dll")]
+        public static extern int GetWindowThreadProcessId(IntPtr hWnd, out int processId);
+
+        [DllImport("user32.dll")]
         static extern IntPtr SendMessage(IntPtr hWnd, int msg, IntPtr wParam, ref COPYDATASTRUCT lParam);
 
         // Sends text to the window as WM_COPYDATA: the string and its terminating null.

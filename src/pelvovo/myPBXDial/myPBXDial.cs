@@ -106,7 +106,8 @@ namespace pelvovo.myPBXDial
             {
                 StringBuilder t = new StringBuilder(length);
                 User32.GetWindowText(new IntPtr(hwnd), t, t.Capacity);
-                if (processId == prcId && t.ToString() == "pelvovo myPBX")
+                User32.GetWindowThreadProcessId(new IntPtr(hwnd), out int ownerId);
+                if (ownerId == prcId && t.ToString() == "pelvovo myPBX")
                 {
                     trace.Trace("Window for dialed '{0}' found: prcId {1}", text, processId);
                     User32.SendStringMessage(hwnd, text, 0);
