@@ -61,11 +61,11 @@ namespace myPBXDial
                 parameter = HttpUtility.UrlDecode(parameter.Replace("+", "%2B"));
                 UCOfficeIntegration manager = new UCOfficeIntegration();
                 IMessengerAdvanced iMa = (IMessengerAdvanced)manager;
-                object[] v = new object[1];
-                v[0] = parameter;
+                object[] participants = new object[1];
+                participants[0] = parameter;
 
                 // Any COM failure here or in the cast is printed and reported as exit code 2.
-                iMa.StartConversation(conversationType, v, null, null, null, null);
+                iMa.StartConversation(conversationType, participants, null, null, null, null);
             }
             catch (Exception e)
             {
