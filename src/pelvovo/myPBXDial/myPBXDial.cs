@@ -51,7 +51,7 @@ namespace pelvovo.myPBXDial
                 {
                 }
             }
-            trace = traceEnabled == 1 ? (ITrace)new FileTrace("\\pelvovo\\myPBX", "traceDial") :  (ITrace)new NullTrace();
+            trace = traceEnabled == 1 ? (ITrace)new FileTrace("\\pelvovo\\myPBX", "traceDial") : new NullTrace();
             var mpbx = Process.GetProcessesByName("myPBX");
             Process processUsed = null;
             var mySessionId = Process.GetCurrentProcess().SessionId;
